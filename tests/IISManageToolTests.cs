@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 using KCP.Installer.Customise.IIS;
-using KCSNetEditionServiceSetupTool;
 using Xunit;
 
 namespace KCSNetEditionServiceSetupTool.Tests
