@@ -13,17 +13,9 @@ namespace KCP.Installer.Customise.IIS
             get { return IISVersion.v6; }
         }
 
-        /// <summary>
-        /// Metabase path of an application: W3SVC/SITE/ROOT/APP.
-        /// </summary>
-        private string GetAppPath(string site, string app)
-        {
-            return "W3SVC/" + site + "/ROOT/" + app;
-        }
-
         public void AddVirtualDirectory(string site, string app, string dir, string appPool)
         {
-            string path = GetAppPath(site, app);
+            string path = ServiceInstallHelper.GetWebSitePathForAspNet_regiis(site, app);
             ServiceInstallHelper.RunAdsutil("CREATE_VDIR " + path);
             ServiceInstallHelper.RunAdsutil("SET " + path + "/Path \"" + dir + "\"");
             ServiceInstallHelper.RunAdsutil("APPCREATEPOOLPROC " + path);
@@ -32,17 +24,17 @@ namespace KCP.Installer.Customise.IIS
 
         public void RemoveVirtualDirectory(string site, string app, string appPool)
         {
-            ServiceInstallHelper.RunAdsutil("DELETE " + GetAppPath(site, app));
+            ServiceInstallHelper.RunAdsutil("DELETE " + ServiceInstallHelper.GetWebSitePathForAspNet_regiis(site, app));
         }
 
         public void EnableVirtualDirectoryAnonymousAuthentication(string site, string app)
         {
-            ServiceInstallHelper.RunAdsutil("SET " + GetAppPath(site, app) + "/AuthAnonymous TRUE");
+            ServiceInstallHelper.RunAdsutil("SET " + ServiceInstallHelper.GetWebSitePathForAspNet_regiis(site, app) + "/AuthAnonymous TRUE");
         }
 
         public void EnableVirtualDirectoryWindowsAuthentication(string site, string app)
         {
-            ServiceInstallHelper.RunAdsutil("SET " + GetAppPath(site, app) + "/AuthNTLM TRUE");
+            ServiceInstallHelper.RunAdsutil("SET " + ServiceInstallHelper.GetWebSitePathForAspNet_regiis(site, app) + "/AuthNTLM TRUE");
         }
 
         /// <summary>
@@ -50,7 +42,7 @@ namespace KCP.Installer.Customise.IIS
         /// </summary>
         public void EnableVirtualDirectoryWrite(string site, string app, string subDir)
         {
-            string path = GetAppPath(site, app) + (subDir == null ? "" : "/" + subDir);
+            string path = ServiceInstallHelper.GetWebSitePathForAspNet_regiis(site, app) + (subDir == null ? "" : "/" + subDir);
             ServiceInstallHelper.RunAdsutil("SET " + path + "/AccessWrite TRUE");
         }
 

@@ -121,6 +121,9 @@ namespace KCP.Installer.Customise.InstallHelper
             throw new ArgumentException("No IIS site has the name '" + comment + "'.");
         }
 
+        /// <summary>
+        /// Metabase path of an application: W3SVC/SITE/ROOT/APP.
+        /// </summary>
         public static string GetWebSitePathForAspNet_regiis(string site, string app)
         {
             return "W3SVC/" + site + "/ROOT/" + app;
@@ -256,7 +259,7 @@ namespace KCP.Installer.Customise.InstallHelper
         {
             if (IISManagerHelper.Version == IISVersion.v6)
             {
-                return RunAdsutil("SET W3SVC/" + ServerComment2Site(siteName) + "/ROOT/" + app + "/AccessSSL TRUE");
+                return RunAdsutil("SET " + GetWebSitePathForAspNet_regiis(ServerComment2Site(siteName), app) + "/AccessSSL TRUE");
             }
             return RunAppCmd("set config \"" + siteName + "/" + app + "\" -section:system.webServer/security/access /sslFlags:Ssl /commit:apphost");
         }
