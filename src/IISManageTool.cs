@@ -9,6 +9,7 @@ using System.Xml;
 using System.ServiceProcess;
 using System.ServiceModel;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using KCP.Installer.Customise;
 using KCP.Installer.Customise.IIS;
@@ -326,12 +327,11 @@ namespace KCSNetEditionServiceSetupTool
 
                 this.InstallASPNETVDir(appName, appDir, false);
 
-                // App_Data gets write access for Everyone (S-1-1-0, translated to the local name)
-                // so the service identity can write its data there.
+                // App_Data gets write access for the worker process users so the service
+                // identity can write its data there.
                 string appData = Path.Combine(appDir, "App_Data");
-                string everyone = new SecurityIdentifier("S-1-1-0").Translate(typeof(NTAccount)).ToString();
                 //fix iissvcid write permission  
-                ServiceInstallHelper.ModifyFolderPermission(appData, everyone, true);
+                ServiceInstallHelper.ModifyFolderPermission(appData, ServiceInstallHelper.GetWPUser(), true);
             }
             catch (Exception ex)
             {
@@ -439,9 +439,8 @@ namespace KCSNetEditionServiceSetupTool
                 this.InstallASPNETVDir(appName, appDir, false);
 
                 string appData = Path.Combine(appDir, "App_Data");
-                string everyone = new SecurityIdentifier("S-1-1-0").Translate(typeof(NTAccount)).ToString();
                 //fix iissvcid write permission  
-                ServiceInstallHelper.ModifyFolderPermission(appData, everyone, true);
+                ServiceInstallHelper.ModifyFolderPermission(appData, ServiceInstallHelper.GetWPUser(), true);
                 // The temp folder for the browser is created only with the license service, and it
                 // is deleted again in UninstallLicenseService.
                 this.CreateTempFolderForBrowser();
@@ -518,7 +517,7 @@ namespace KCSNetEditionServiceSetupTool
             // installed with a custom appName or site is not covered, and the output service
             // applications are handled separately.
             List<string> ServiceNameList = new List<string>();
-            ServiceNameList.Add("KCPBatMon");
+            ServiceNameList.Add("KCSNEBatchMonService");
             ServiceNameList.Add("KCSNEAdminService");
             ServiceNameList.Add("KCSNEDashboard");
             ServiceNameList.Add("LicenseService");
@@ -617,7 +616,7 @@ namespace KCSNetEditionServiceSetupTool
             // Comment nodes are skipped because the element cast below would fail on them. Every
             // other child of connectionStrings is treated as an element, and any entry with this
             // name is removed so that only one copy remains after the append.
-            foreach (XmlNode n in node.ChildNodes)
+            foreach (XmlNode n in node.ChildNodes.Cast<XmlNode>().ToList())
             {
                 if (n.NodeType == XmlNodeType.Comment)
                 {

@@ -132,14 +132,14 @@ namespace KCSNetEditionServiceSetupTool.Tests
         }
 
         [Fact]
-        public void InstallBatchMon_RegistersAspNetAndReplacesAppDataGrant()
+        public void InstallBatchMon_RegistersAspNetAndGivesWorkerProcessUsersAppData()
         {
             Assert.True(new IISManageTool().InstallBatchMon(Site, "", "", false));
 
             string[] lines = Journal();
             Assert.Contains(AppCmd("add app /site.name:Default Web Site /path:/KCSNEBatchMonService /physicalPath:" + Path.Combine(root, "KCSNEBatchMonService") + " /applicationPool:DefaultAppPool"), lines);
             Assert.Contains("aspnet_regiis.exe -s W3SVC/1/ROOT/KCSNEBatchMonService", lines);
-            Assert.Contains("icacls.exe " + Path.Combine(root, "KCSNEBatchMonService", "App_Data") + " /grant:r Everyone:(OI)(CI)M", lines);
+            Assert.Contains("icacls.exe " + Path.Combine(root, "KCSNEBatchMonService", "App_Data") + " /grant:r IIS_IUSRS:(OI)(CI)M", lines);
         }
 
         [Fact]
@@ -172,7 +172,7 @@ namespace KCSNetEditionServiceSetupTool.Tests
 
             string[] lines = Journal();
             Assert.Contains(AppCmd("add app /site.name:Default Web Site /path:/LicenseService /physicalPath:" + Path.Combine(root, "LicenseService") + " /applicationPool:DefaultAppPool"), lines);
-            Assert.Contains("icacls.exe " + Path.Combine(root, "LicenseService", "App_Data") + " /grant:r Everyone:(OI)(CI)M", lines);
+            Assert.Contains("icacls.exe " + Path.Combine(root, "LicenseService", "App_Data") + " /grant:r IIS_IUSRS:(OI)(CI)M", lines);
             Assert.True(Directory.Exists(@"c:\temp\uploads"));
             Assert.Contains(@"icacls.exe c:\temp\uploads /grant IUSR:(OI)(CI)M", lines);
         }
@@ -301,7 +301,7 @@ namespace KCSNetEditionServiceSetupTool.Tests
             tool.EnableRequireSSL();
             tool.OutputServiceEnableRequireSSL();
 
-            string[] apps = { "KCPBatMon", "KCSNEAdminService", "KCSNEDashboard", "LicenseService", "NESDownloads", "NESUploads", "KCSNEOutputService", "NESRemoteBatch" };
+            string[] apps = { "KCSNEBatchMonService", "KCSNEAdminService", "KCSNEDashboard", "LicenseService", "NESDownloads", "NESUploads", "KCSNEOutputService", "NESRemoteBatch" };
             Assert.Equal(apps.Select(app => AppCmd("set config Default Web Site/" + app + " -section:system.webServer/security/access /sslFlags:Ssl /commit:apphost")), Journal());
         }
 
